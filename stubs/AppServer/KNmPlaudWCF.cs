@@ -37,6 +37,8 @@ namespace AppServer
         private static string Text(object value)
         {
             object[] values = value as object[];
+            if (value == null)
+                return "null";
             return values == null ? Convert.ToString(value) : "{" + string.Join(",", values.Select(v => "'" + Text(v) + "'")) + "}";
         }
 
@@ -78,7 +80,7 @@ namespace AppServer
         {
             Received("AS_GetRecords", ProviderName, ProviderName, Count, Options, CommandText, Params, OwnerData);
             RecsOut = Count;
-            return ProviderName + "|" + CommandText + "|" + Text(Params);
+            return ProviderName + "|" + Text(CommandText) + "|" + Text(Params);
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
