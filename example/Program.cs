@@ -10,11 +10,6 @@ namespace Example
     {
         static void Main(string[] args)
         {
-            if (args.Length < 5)
-            {
-                Console.WriteLine("Uso: Example HOST PUERTO USUARIO CLAVE SQL [VALOR...]");
-                return;
-            }
             KNmPlaud plaud = new KNmPlaud();
             plaud.Set_Appserver(args[0], args[1]);
             object datos;

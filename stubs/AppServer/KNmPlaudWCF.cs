@@ -36,9 +36,9 @@ namespace AppServer
 
         private static string Text(object value)
         {
-            object[] values = value as object[];
             if (value == null)
                 return "null";
+            object[] values = value as object[];
             return values == null ? Convert.ToString(value) : "{" + string.Join(",", values.Select(v => "'" + Text(v) + "'")) + "}";
         }
 
