@@ -10,16 +10,16 @@ namespace KNmPlaudBD.Tests
     // The stand-in server, opened in-process on a free localhost port for all the tests.
     public class StandInServer : IDisposable
     {
-        public string Port;
+        public int Port;
         public ServiceHost Host;
 
         public StandInServer()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Host = AppServer.KNmPlaudWCF.Open(int.Parse(Port));
+            Host = AppServer.KNmPlaudWCF.Open(Port);
         }
 
         public void Dispose()
@@ -40,7 +40,7 @@ namespace KNmPlaudBD.Tests
         private KNmPlaud Connect(bool login = true)
         {
             KNmPlaud plaud = new KNmPlaud();
-            plaud.Set_Appserver("localhost", server.Port);
+            plaud.Set_Appserver("localhost", server.Port.ToString());
             object output;
             string error;
             if (login)
@@ -160,7 +160,7 @@ namespace KNmPlaudBD.Tests
             KNmPlaud records = Connect();
             KNmPlaud generic = Connect();
             server.Host.Close();
-            server.Host = AppServer.KNmPlaudWCF.Open(int.Parse(server.Port));
+            server.Host = AppServer.KNmPlaudWCF.Open(server.Port);
 
             object output;
             string error;
