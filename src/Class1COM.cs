@@ -76,8 +76,11 @@ namespace KNmPlaudBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call builds a new channel. The two values are kept so the channel can be
-            // rebuilt with the same endpoint settings when a connection is lost.
+            // Each call aborts the previous channel, which may be faulted, and builds a new one. The
+            // two values are kept so the channel can be rebuilt with the same endpoint settings
+            // when a connection is lost.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmPlaudWCF>(valueA, valueB).Channel;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using Xunit;
@@ -159,6 +160,7 @@ namespace KNmPlaudBD.Tests
             KNmPlaud sql = Connect();
             KNmPlaud records = Connect();
             KNmPlaud generic = Connect();
+            IClientChannel lost = (IClientChannel)typeof(KNmPlaud).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sql);
             server.Host.Close();
             server.Host = AppServer.KNmPlaudWCF.Open(server.Port);
 
@@ -166,6 +168,7 @@ namespace KNmPlaudBD.Tests
             string error;
             Assert.Equal(0, sql.EjecutarSQL(new object[] { "select 1", 7 }, out output, out error));
             Assert.Equal(new object[] { "select 1", 1 }, output);
+            Assert.Equal(CommunicationState.Closed, lost.State);
             int recsOut;
             object parameters = DBNull.Value, ownerData = "";
             Assert.Equal("P|select|{''}", records.AS_GetRecords("P", 4, out recsOut, 0, "select", ref parameters, ref ownerData));
