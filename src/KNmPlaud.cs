@@ -101,7 +101,7 @@ namespace KNmPlaudBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // The call is retried once on a fresh channel after logging in again. An exception
                 // from the retry is outside this try block, so it reaches the COM caller as is,
@@ -113,7 +113,7 @@ namespace KNmPlaudBD
                 else
                     return result;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 // Timeouts are retried the same way as lost connections, but only here, in
                 // AS_GetRecords and in EjecutarSQL. The other operations report the inactivity
@@ -165,14 +165,14 @@ namespace KNmPlaudBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameters, ref OwnerData);
                 Params = "";
                 return result;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameters, ref OwnerData);
@@ -202,7 +202,7 @@ namespace KNmPlaudBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, aData);
@@ -254,7 +254,7 @@ namespace KNmPlaudBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -279,7 +279,7 @@ namespace KNmPlaudBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -551,7 +551,7 @@ namespace KNmPlaudBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // After logging in again, the input is cast again and the SQL call is repeated
                 // once. Its error text and output come from the retry only.
@@ -562,7 +562,7 @@ namespace KNmPlaudBD
                 pDataOUT = pOUT;
                 return result;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 pIN = (object[])(pDataIN);
