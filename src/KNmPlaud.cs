@@ -97,11 +97,11 @@ namespace KNmPlaudBD
                 else
                     return result;
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (CommunicationException)
             {
                 // The call is retried once on a fresh channel after logging in again. An exception
                 // from the retry is outside this try block, so it reaches the COM caller as is,
@@ -161,11 +161,11 @@ namespace KNmPlaudBD
                 Params = "";
                 return result;
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameters, ref OwnerData);
@@ -198,11 +198,11 @@ namespace KNmPlaudBD
             {
                 return com.AS_DataRequest(ProviderName, aData);
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, aData);
@@ -225,11 +225,11 @@ namespace KNmPlaudBD
             {
                 return com.AS_GetProviderNames();
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -250,11 +250,11 @@ namespace KNmPlaudBD
             {
                 return com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -275,11 +275,11 @@ namespace KNmPlaudBD
             {
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -301,11 +301,11 @@ namespace KNmPlaudBD
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
                 return;
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (CommunicationException ex)
             {
                 // AS_Execute never reconnects. A lost connection only surfaces as a COMException
                 // with the channel's message.
@@ -337,11 +337,11 @@ namespace KNmPlaudBD
                 p_data_out = pOut;
                 return result;
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (CommunicationException ex)
             {
                 // Lost connections and timeouts during login are not thrown. They come back as
                 // result 0 with the message in p_txtError and 0 as the output data, so the caller
@@ -384,11 +384,11 @@ namespace KNmPlaudBD
                 pDataOUT = pOut;
                 return result;
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (CommunicationException ex)
             {
                 // Generic does not reconnect. A lost connection and a timeout both report the
                 // inactivity message with the exception type name.
@@ -410,11 +410,11 @@ namespace KNmPlaudBD
             {
                 return com.BuscarFechaServidor();
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (CommunicationException ex)
             {
                 // From here on, the exception type name and the message are separated by two
                 // spaces.
@@ -437,11 +437,11 @@ namespace KNmPlaudBD
                 com.ActualizarSalidas(pStCodProg);
                 return;
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (CommunicationException ex)
             {
                 throw new COMException(ex.GetType().FullName + "  " + Message);
             }
@@ -464,11 +464,11 @@ namespace KNmPlaudBD
                 com.BuscarPathProgramaArreglo(pIN, pStParams, pStTipUsua, pStCodUsua, out pOut);
                 pDataOUT = pOut;
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (CommunicationException ex)
             {
                 throw new COMException(ex.GetType().FullName + "  " + Message);
             }
@@ -492,11 +492,11 @@ namespace KNmPlaudBD
                 int result = com.GenerarRMT(pIN);
                 return result;
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (CommunicationException ex)
             {
                 throw new COMException(ex.GetType().FullName + "  " + Message);
             }
@@ -518,11 +518,11 @@ namespace KNmPlaudBD
                 com.AsignaEmpresa(pIN);
                 return;
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (CommunicationException ex)
             {
                 throw new COMException(ex.GetType().FullName + "  " + Message);
             }
@@ -547,11 +547,11 @@ namespace KNmPlaudBD
                 pDataOUT = pOUT;
                 return result;
             }
-            catch (System.ServiceModel.FaultException ex)
+            catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (CommunicationException)
             {
                 // After logging in again, the input is cast again and the SQL call is repeated
                 // once. Its error text and output come from the retry only.
