@@ -299,7 +299,6 @@ namespace KNmPlaudBD
             try
             {
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
-                return;
             }
             catch (FaultException ex)
             {
@@ -435,7 +434,6 @@ namespace KNmPlaudBD
             try
             {
                 com.ActualizarSalidas(pStCodProg);
-                return;
             }
             catch (FaultException ex)
             {
@@ -489,8 +487,7 @@ namespace KNmPlaudBD
                 // The cast happens inside the try, so a non-array input is reported as a
                 // COMException carrying the InvalidCastException type name.
                 object[] pIN = (object[])(pDataIN);
-                int result = com.GenerarRMT(pIN);
-                return result;
+                return com.GenerarRMT(pIN);
             }
             catch (FaultException ex)
             {
@@ -516,7 +513,6 @@ namespace KNmPlaudBD
             {
                 object[] pIN = (object[])(pDataIN);
                 com.AsignaEmpresa(pIN);
-                return;
             }
             catch (FaultException ex)
             {
