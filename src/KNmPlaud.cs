@@ -147,8 +147,8 @@ namespace KNmPlaudBD
                 Params = "";
 
             object[] parameters;
-            if (Params is object[] && !(Params is DBNull))
-                parameters = (object[])(Params);
+            if (Params is object[])
+                parameters = (object[])Params;
             else
                 parameters = new object[] { Params };
             object result;
@@ -330,7 +330,7 @@ namespace KNmPlaudBD
                 // The input is stored before the cast so that InicializaServer can replay the same
                 // login after a reconnect, even if this call later fails.
                 g_data_in = p_data_in;
-                object[] pIN = (object[])(p_data_in);
+                object[] pIN = (object[])p_data_in;
                 object[] pOut;
                 int result = com.ProgramLogin(pIN, out pOut, out p_txtError);
                 p_data_out = pOut;
@@ -457,7 +457,7 @@ namespace KNmPlaudBD
         {
             try
             {
-                object[] pIN = (object[])(pArrPrograma);
+                object[] pIN = (object[])pArrPrograma;
                 object[] pOut;
                 com.BuscarPathProgramaArreglo(pIN, pStParams, pStTipUsua, pStCodUsua, out pOut);
                 pDataOUT = pOut;
@@ -486,7 +486,7 @@ namespace KNmPlaudBD
             {
                 // The cast happens inside the try, so a non-array input is reported as a
                 // COMException carrying the InvalidCastException type name.
-                object[] pIN = (object[])(pDataIN);
+                object[] pIN = (object[])pDataIN;
                 return com.GenerarRMT(pIN);
             }
             catch (FaultException ex)
@@ -511,7 +511,7 @@ namespace KNmPlaudBD
         {
             try
             {
-                object[] pIN = (object[])(pDataIN);
+                object[] pIN = (object[])pDataIN;
                 com.AsignaEmpresa(pIN);
             }
             catch (FaultException ex)
@@ -537,7 +537,7 @@ namespace KNmPlaudBD
             object[] pIN;
             try
             {
-                pIN = (object[])(pDataIN);
+                pIN = (object[])pDataIN;
                 object[] pOUT;
                 int result = com.EjecutarSQL(pIN, out pOUT, out pStError);
                 pDataOUT = pOUT;
@@ -552,7 +552,7 @@ namespace KNmPlaudBD
                 // After logging in again, the input is cast again and the SQL call is repeated
                 // once. Its error text and output come from the retry only.
                 InicializaServer();
-                pIN = (object[])(pDataIN);
+                pIN = (object[])pDataIN;
                 object[] pOUT;
                 int result = com.EjecutarSQL(pIN, out pOUT, out pStError);
                 pDataOUT = pOUT;
@@ -561,7 +561,7 @@ namespace KNmPlaudBD
             catch (TimeoutException)
             {
                 InicializaServer();
-                pIN = (object[])(pDataIN);
+                pIN = (object[])pDataIN;
                 object[] pOUT;
                 int result = com.EjecutarSQL(pIN, out pOUT, out pStError);
                 pDataOUT = pOUT;
